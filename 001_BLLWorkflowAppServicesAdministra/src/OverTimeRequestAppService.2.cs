@@ -1,16 +1,10 @@
 using AutoMapper.Execution;
-using BLL.BasicData._IAppServices;
 using BLL.Workflow._AppServices;
 using BLL.Workflow._IAppServices;
 using BLL.Workflow._IAppServices.AdministrativeRequests;
-using BLL.Workflow._IAppServices.AttendanceRequests;
-using BLL.Workflow._IAppServices.Employees;
-using BLL.Workflow._IAppServices.PayrollRequests;
 using DAL.BasicData.UnitOfWorks;
 using DAL.Workflow;
-using DAL.Workflow.ModelBuilders;
 using DAL.Workflow.RepositoryInterfaces;
-using Logging;
 using Microsoft.EntityFrameworkCore.Query;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -19,9 +13,7 @@ using Models.Workflow.AdministrativeRequests;
 using Models.Workflow.AdministrativeRequests.Dto;
 using Models.Workflow.Enums;
 using SharedKernel.Global;
-using SharedKernel.Workflow;
-using SST.ExtensionMethods;
-using SST.ExtensionMethods.Paging;
+using DALTATO.ExtensionMethods.Paging;
 using System;
 using System.Data.SqlClient;
 using System.Linq;
@@ -76,11 +68,11 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
 
                 if (requestView.Count() == 0)
                 {
-                    return (null);
+                    return (false);
                 }
                 else
                 {
-                    return (null);
+                    return (true);
                 }
             }
             catch (Exception Ex)

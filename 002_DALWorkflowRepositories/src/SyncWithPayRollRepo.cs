@@ -273,7 +273,7 @@ namespace DAL.Workflow.Repositories
                             {
                                 // get number of previus year and month
                                 int? PreviusYear = vacationRequest.Period == 1 ? vacationRequest.PYear - 1 : vacationRequest.PYear;
-                                byte? PreviusPeriod = (byte?)(vacationRequest.Period - 1);
+                                byte? PreviusPeriod = (byte?)(vacationRequest.Period == 1 ? 12 : vacationRequest.Period - 1);
                                 string stmt5 = $"select * from  Closing  where PYear = {PreviusYear} and Period={PreviusPeriod}";
                                 // The mission amount transaction is only prepared when the
                                 // previous period has a row in Closing. That same flag later
@@ -746,7 +746,7 @@ VALUES
 
                 if (overTimeRequestId > 0)
                 {
-                    sqlFinals.AppendLine($" and OverTimeRequestId={overTimeRequestId} ");
+                    sqlFinals.AppendLine($" and WF_OverTimeRequest.OverTimeRequestId={overTimeRequestId} ");
                 }
 
                 var overTimeRequestFinals = DapperDataLayer.Query<OvertimeRequestFinalModel>(branchConnectionString, sqlFinals.ToString()).ToList();
@@ -928,6 +928,7 @@ VALUES
                     var maxSerial = db.Query<double>("SELECT  isnull(Max(Serial),0) from dbo.VacationRequest ").FirstOrDefault();
                     maxSerial++;
                     itemFirstVacation.Serial = maxSerial;
+                    InsertVacationRequest(itemFirstVacation, db.ConnectionString);
                 }
 
 
@@ -956,6 +957,7 @@ VALUES
                     var maxSerial = db.Query<double>("SELECT  isnull(Max(Serial),0) from dbo.VacationRequest ").FirstOrDefault();
                     maxSerial++;
                     itemSecondVacation.Serial = maxSerial;
+                    InsertVacationRequest(itemSecondVacation, db.ConnectionString);
                 }
 
             }
@@ -1253,6 +1255,7 @@ VALUES
                         contractData.ContractDateNew = item.ContractFromDate;
                         contractData.ContractExpireDateNew = item.ContractToDate;
                         contractData.DocumentationDone = isDocumentationRequired ? true : false;
+                        contractData.MDT = item.MDT;
                         var script = new StringBuilder();
                         script.AppendLine("INSERT INTO dbo.ContractsRenewal");
                         script.AppendLine("    (Serial, EmployeeCode, ContractCodeOld, ContractDateOld, ContractExpireDateOld,");

@@ -3,8 +3,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
-using Ixdezo.Workflow.DAL.Constants;
-using Ixdezo.Workflow.Models.Common;
 
 namespace Migrations.Workflow.Migrations
 {

@@ -4,9 +4,9 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Migrations.Workflow.Migrations;
 
-[DbContext(typeof(WorkflowContext))]
-[Migration("20230731122602_updateJobOfferRequest")]
 public partial class updateJobOfferRequest : Microsoft.EntityFrameworkCore.Migrations.Migration
 {
-    
+    protected override void Up(MigrationBuilder migrationBuilder)
+    {
+    }
 }

@@ -1,0 +1,7 @@
+namespace Models.Workflow.Enums
+{
+    public enum RequestTypes
+    {
+        OverTimeRequest = 3
+    }
+}
