@@ -3,7 +3,6 @@
 using System;
 using System.Data.SqlClient;
 using System.IO;
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using BLL.Workflow._IAppServices.AdministrativeRequests;

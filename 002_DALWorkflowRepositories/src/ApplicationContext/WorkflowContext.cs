@@ -25,7 +25,7 @@ namespace DAL.Workflow.ApplicationContext
         }
 
         /// <summary>
-        /// Gives every added or changed row a new RowVersion, as SQL Server's rowversion does;
+        /// Gives every added or changed overtime request a new RowVersion, as SQL Server's rowversion does;
         /// SQLite makes none by itself.
         /// </summary>
         public override Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
