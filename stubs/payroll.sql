@@ -42,12 +42,12 @@ CREATE TABLE VacationsRequestsSignatures (
     SignComment nvarchar(500), Turn int, SignDatehijri nvarchar(10), MDT datetime);
 
 CREATE TABLE Transactions (
-    Serial int, EmployeeCode int, PYear int, Period tinyint, Amount float, BandCode int,
+    Serial int PRIMARY KEY, EmployeeCode int, PYear int, Period tinyint, Amount float, BandCode int,
     PayWay int, LinkSerial int, TransactionDate datetime, Comment nvarchar(500), AddBy nvarchar(50),
     CalculateType int, MDT datetime, WebLinkSerial float, SpecialCostCenter int, CalculateNumber int);
 
 CREATE TABLE WebTransactions (
-    Serial int, EmployeeCode int, PYear int, Period tinyint, Amount float, BandCode int,
+    Serial int PRIMARY KEY, EmployeeCode int, PYear int, Period tinyint, Amount float, BandCode int,
     PayWay int, LinkSerial int, TransactionDate datetime, Comment nvarchar(500), AddBy nvarchar(50),
     CalculateType int, MDT datetime, WebLinkSerial float, SpecialCostCenter int, CalculateNumber int,
     LinkType int);

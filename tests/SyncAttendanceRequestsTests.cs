@@ -28,7 +28,7 @@ namespace Workflow.Tests
 
         private void AddPermission(long id, byte mainType = 0, long? cancelRequestNumber = null)
         {
-            _db.AddBranch("WF_PermissionRequest", new { PermissionRequestId = id, EmployeeId = 7, DepartmentApproval = 1, MainType = mainType, CancelRequestNumber = cancelRequestNumber, PermissionsDate = March1, TimeFrom = "08:30:00", TimeTo = "10:00:00", TotalMinutes = 90, PYear = 2026, Period = 3 });
+            _db.AddBranch("WF_PermissionRequest", new { PermissionRequestId = id, EmployeeId = 7, DepartmentApproval = 1, MainType = mainType, CancelRequestNumber = cancelRequestNumber, PermissionsDate = March1, TimeFrom = "08:30:00", TimeTo = "10:00:00", TotalMinutes = 90, PYear = 2026, Period = 3, EquivalentDate = March1.AddDays(5) });
         }
 
         [Fact]
@@ -41,7 +41,7 @@ namespace Workflow.Tests
             _db.Sync(2);
 
             var row = _db.PayrollRows("select * from TimePermissions").Single();
-            Assert.Equal((1L, "08:30", "10:00", 501L, 7L), (row.MySerial, row.TimeFrom, row.TimeTo, row.WebLinkSerial, row.EmployeeCode));
+            Assert.Equal((1L, "08:30", "10:00", 501L, 7L, "2026-03-06 00:00:00"), (row.MySerial, row.TimeFrom, row.TimeTo, row.WebLinkSerial, row.EmployeeCode, row.EquivalentDate));
             Assert.Null(row.Approved2);
             Assert.Equal(1, _db.IsSynced("WF_PermissionRequest", "PermissionRequestId", 501));
         }
@@ -147,13 +147,15 @@ namespace Workflow.Tests
         public void Sync_OverTime_WritesOneRowPerNewDay()
         {
             _db.AddPayroll("OverTimeRequests", new { Serial = 7, EmployeeCode = 7, RequestDate = March1.AddDays(1) });
-            _db.AddBranch("WF_OverTimeRequest", new { OverTimeRequestId = 20, EmployeeId = 7, RequestDate = March1, RequestDateTo = March1.AddDays(2), DepartmentApproval = 1, MainType = 0, TimeFrom = "17:00:00", TimeTo = "19:30:00", MinutesCount = 150 });
+            _db.AddBranch("WF_OverTimeRequest", new { OverTimeRequestId = 20, EmployeeId = 7, RequestDate = March1, RequestDateTo = March1.AddDays(2), DepartmentApproval = 1, MainType = 0, TimeFrom = "17:00:00", TimeTo = "19:30:00", MinutesCount = 150, RecordAddBy = "ali", RecordLastChangeBy = "sara", TrackCode = 5, AddDateHijri = "1447/09/11" });
 
             _db.Sync(3);
 
             var rows = _db.PayrollRows("select * from OverTimeRequests order by RequestDate");
             Assert.Equal(new long[] { 8, 7, 9 }, rows.Select(x => (long)x.Serial));
             Assert.Equal(("17:00", "19:30", 150.0), (rows[0].TimeFrom, rows[0].TimeTo, rows[0].MinutesCount));
+            foreach (var row in new[] { rows[0], rows[2] })
+                Assert.Equal(("ali", "sara", 5L, "1447/09/11"), (row.RecordAddBy, row.RecordLastChangeBy, row.TrackCode, row.AddDateHijri));
             Assert.Equal(1, _db.IsSynced("WF_OverTimeRequest", "OverTimeRequestId", 20));
         }
 
@@ -171,7 +173,7 @@ namespace Workflow.Tests
         private void Configure(string key, string value) => _db.AddBranch("ConfigParameter", new { ConfigKey = key, ConfigValue = value });
 
         // A finally approved request whose newest final signature holds the given minutes.
-        private void AddFinal(long id, int type, int effect, double actual = 600, double morning = 0, double evening = 0, DateTime? vacationDate = null)
+        private void AddFinal(long id, int type, int effect, double? actual = 600, double morning = 0, double evening = 0, DateTime? vacationDate = null)
         {
             _db.AddBranch("WF_OverTimeRequest", new { OverTimeRequestId = id, EmployeeId = 7, RequestDate = March1, RecordAddDate = March1, DepartmentApproval = 1, MainType = 0, FinalApproval = 1, OvertimeTypeCode = type, OvertimeEffectCode = effect, PYear = 2026, Period = 3, CostCenter = 12, VacationCode = 4, VacationDate = vacationDate, SecondVacationDate = vacationDate?.AddDays(1) });
             _db.AddBranch("WF_OverTimeRequestFinalSignature", new { OverTimeRequestFinalSignatureId = id * 10 + 1, OverTimeRequestId = id, ActualMinutes = 300 });
@@ -232,15 +234,33 @@ namespace Workflow.Tests
         }
 
         [Fact]
-        public void Sync_OverTimeFinal_TwoShifts_PaysMorningAndEveningBands()
+        public void Sync_OverTimeFinal_MoneyEffect_KeepsEachRequestsFraction()
         {
             ConfigureFinal();
+            AddFinal(21, 1, 3, actual: null);
+            AddFinal(22, 1, 3, actual: 95.5);
+
+            _db.Sync(20);
+
+            var rows = _db.PayrollRows("select * from Transactions order by WebLinkSerial");
+            Assert.Equal(new[] { 0.0, 95.5 }, rows.Select(x => (double)x.Amount));
+        }
+
+        [Theory]
+        [InlineData(false, "Transactions")]
+        [InlineData(true, "WebTransactions")]
+        public void Sync_OverTimeFinal_TwoShifts_PaysMorningAndEveningBands(bool isWebTransaction, string table)
+        {
+            AppConfiguration.IsWebTransaction = isWebTransaction;
+            ConfigureFinal();
+            _db.AddPayroll(table, new { Serial = 40, EmployeeCode = 8, Amount = 10 });
             AddFinal(21, 11, 3, morning: 240, evening: 360);
 
             _db.Sync(20);
 
-            var rows = _db.PayrollRows("select * from Transactions order by BandCode");
-            Assert.Equal(new[] { (38L, 240.0), (39L, 360.0) }, rows.Select(x => ((long)x.BandCode, (double)x.Amount)));
+            var rows = _db.PayrollRows($"select * from {table} where WebLinkSerial = 21 order by Serial");
+            Assert.Equal(new[] { (41L, 38L, 240.0), (42L, 39L, 360.0) }, rows.Select(x => ((long)x.Serial, (long)x.BandCode, (double)x.Amount)));
+            Assert.Equal(1, _db.IsSynced("WF_OverTimeRequest", "OverTimeRequestId", 21));
         }
 
         [Fact]

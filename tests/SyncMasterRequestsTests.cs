@@ -79,11 +79,14 @@ namespace Workflow.Tests
         {
             foreach (var code in new[] { 59, 60 })
                 AddMaster(code, 59, "WF_AssignmentRequests", new { MasterRequestCode = code, Notes = $"site {code}", ContractStartDate = April1, ContractEndDate = April1.AddMonths(3), SubContractCode = 3, Amount = 500 });
+            Databases.Execute(_db.Branch, "update WF_MasterRequests set CreationDate = @created", new { created = new DateTime(2026, 4, 2, 9, 15, 0) });
 
+            var before = DateTime.Now;
             _db.Sync(59);
 
             var row = _db.PayrollRows("select * from EmployeesSubContracts").Single();
-            Assert.Equal(("site 59", 3L, 500.0, "WEB Request"), (row.AssignmentTitle, row.SubContractCode, row.Amount, row.RecordAddBy));
+            Assert.Equal(("site 59", 3L, 500.0, "WEB Request", "2026-04-02 09:15:00"), (row.AssignmentTitle, row.SubContractCode, row.Amount, row.RecordAddBy, row.RecordAddDate));
+            Assert.InRange(DateTime.Parse((string)row.MDT), before, DateTime.Now);
             Assert.Equal((1L, 0L), (IsSynced(59), IsSynced(60)));
         }
         #endregion

@@ -81,6 +81,7 @@ namespace DAL.Workflow.Repositories
                 PYear = s.PYear,
                 ChangeDate = s.ChangeDate,
                 AddDate = s.AddDate,
+                EquivalentDate = s.EquivalentDate,
                 Reason = s.Reason.Replace("'", "`"),
                 InsteadOfTimeSignCode = s.InsteadTimeSignCode == null ? null : (byte?)s.InsteadTimeSignCode,
                 PartCode = s.PartShiftNo
@@ -663,6 +664,10 @@ VALUES
                 Approved2Date = source.HRApprovalDate,
                 RecordChangeDate = source.RecordChangeDate,
                 RecordAddDate = source.RecordAddDate,
+                RecordAddBy = source.RecordAddBy,
+                RecordLastChangeBy = source.RecordLastChangeBy,
+                TrackCode = source.TrackCode,
+                AddDateHijri = source.AddDateHijri,
                 RequestReason = !string.IsNullOrEmpty(source.RequestReason) ? source.RequestReason.Replace("'", "`") : string.Empty,
                 TimeFrom = FormatTimeSpan(source.TimeSpanFrom),
                 TimeTo = FormatTimeSpan(source.TimeSpanTo),
@@ -855,7 +860,8 @@ VALUES
                                     // Otherwise the request is split into a morning transaction
                                     // under type 8 and an evening transaction under type 9. Each
                                     // type looks up its own band, so the duplicate check in
-                                    // AddTransaction treats the two rows as distinct. The item's
+                                    // AddTransaction treats the two rows as distinct. The evening
+                                    // row takes the serial after the morning one's. The item's
                                     // type is changed in place and stays 9 afterwards.
                                     item.OvertimeTypeCode = 8;
                                     item.ActualMinutes = item.ActualMinutesMorning;
@@ -864,7 +870,7 @@ VALUES
 
                                     item.OvertimeTypeCode = 9;
                                     item.ActualMinutes = item.ActualMinutesEvening;
-                                    FillTransactionProp(overTimeTransactionNight, item, maxSerialTrans, overTimeConfigParameters, branchConnectionString);
+                                    FillTransactionProp(overTimeTransactionNight, item, maxSerialTrans + 1, overTimeConfigParameters, branchConnectionString);
                                     AddTransaction(cnPayRoll, overTimeTransactionNight, item, isWebTransaction);
                                 }
                             }
@@ -873,7 +879,7 @@ VALUES
                             {
                                 // The freed-day vacation handling runs for every overtime type
                                 // when the config enables it.
-                                HandleVactionFromOverTimerequest(cnPayRoll, item);
+                                HandleVactionFromOverTimerequest(cnPayRoll, item, payrollConnectionString);
                             }
 
                             // The request is marked synced only after all of its payroll writes
@@ -897,7 +903,7 @@ VALUES
 
         }
 
-        private void HandleVactionFromOverTimerequest(IDbConnection db, OvertimeRequestFinalModel item)
+        private void HandleVactionFromOverTimerequest(IDbConnection db, OvertimeRequestFinalModel item, string payrollConnectionString)
         {
 
 
@@ -928,7 +934,7 @@ VALUES
                     var maxSerial = db.Query<double>("SELECT  isnull(Max(Serial),0) from dbo.VacationRequest ").FirstOrDefault();
                     maxSerial++;
                     itemFirstVacation.Serial = maxSerial;
-                    InsertVacationRequest(itemFirstVacation, db.ConnectionString);
+                    InsertVacationRequest(itemFirstVacation, payrollConnectionString);
                 }
 
 
@@ -957,7 +963,7 @@ VALUES
                     var maxSerial = db.Query<double>("SELECT  isnull(Max(Serial),0) from dbo.VacationRequest ").FirstOrDefault();
                     maxSerial++;
                     itemSecondVacation.Serial = maxSerial;
-                    InsertVacationRequest(itemSecondVacation, db.ConnectionString);
+                    InsertVacationRequest(itemSecondVacation, payrollConnectionString);
                 }
 
             }
@@ -1389,7 +1395,7 @@ VALUES
             var selectQuery = new StringBuilder();
             selectQuery.AppendLine(" SELECT WF_AssignmentRequests.MasterRequestCode,EmployeeCode,WF_AssignmentRequests.Notes,ContractStartDate ");
             selectQuery.AppendLine(" ,ContractEndDate,SubContractCode,CurrencyCode,SalaryPayWayCode,BandCode,Amount,SectionCode,CostCenter ");
-            selectQuery.AppendLine(" ,ProjectCode,PositionCode ");
+            selectQuery.AppendLine(" ,ProjectCode,PositionCode,WF_MasterRequests.CreationDate ");
             selectQuery.AppendLine(" FROM dbo.WF_MasterRequests  ");
             selectQuery.AppendLine("  inner join WF_AssignmentRequests on WF_AssignmentRequests.MasterRequestCode=WF_MasterRequests.MasterRequestCode ");
             selectQuery.AppendLine("  where  DepartmentApproval=1  and MainType=0 and WF_MasterRequests.IsSynced=0 and  (Canceled is null or Canceled=0)");
@@ -1420,6 +1426,7 @@ VALUES
                         if (countSubContractItem == 0)
                         {
                             var sequncial = cn.Query<int>("SELECT  isnull(max(Serial),0) from dbo.EmployeesSubContracts ").FirstOrDefault() + 1;
+                            item.MDT = DateTime.Now;
 
 
                             var sqlCreatePromotion = new StringBuilder();

@@ -1,8 +1,8 @@
 // Stand-in for SQL Server's System.Data.SqlClient, written for this project because no SQL Server
 // can be had here. It runs over SQLite (Microsoft.Data.Sqlite) with SQLite connection strings
 // ("Data Source=payroll.db"), turns the T-SQL that the repository sends into SQLite, takes part in
-// an ambient TransactionScope as SQL Server does and reads `time` columns back as TimeSpan.
-// Only the members that the project calls do real work.
+// an ambient TransactionScope as SQL Server does and types `time` and number columns as SQL
+// Server's client does. Only the members that the project calls do real work.
 using System.Collections;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -220,33 +220,56 @@ namespace System.Data.SqlClient
     }
 
     /// <summary>
-    /// Gives columns declared `time` back as TimeSpan. SQLite types values, not columns, so a
-    /// number column keeps the type of its first row (an integer 0 beside 600.5 reads as a double).
+    /// Types each column for all its rows, as SQL Server's client does: `time` columns give
+    /// TimeSpan, and a number column with a REAL on any row (a float column, or an expression over
+    /// one) gives double on every row. SQLite types values, not columns, so each result is read whole.
     /// </summary>
     internal sealed class TimeSpanReader : DbDataReader
     {
         private readonly SqliteDataReader _inner;
         private readonly SqlConnection _closeWith;
-        private readonly Type[] _types;
+        private readonly List<object[]> _rows = new List<object[]>();
+        private Type[] _types;
+        private string[] _typeNames;
+        private int _row;
 
         public TimeSpanReader(SqliteDataReader inner, SqlConnection closeWith)
         {
             _inner = inner;
             _closeWith = closeWith;
-            _types = new Type[inner.FieldCount];
+            Load();
         }
 
-        public override Type GetFieldType(int ordinal)
+        private void Load()
         {
-            return _types[ordinal] ??= string.Equals(_inner.GetDataTypeName(ordinal), "time", StringComparison.OrdinalIgnoreCase)
-                ? typeof(TimeSpan)
-                : _inner.GetFieldType(ordinal);
+            _rows.Clear();
+            _row = -1;
+            _types = new Type[_inner.FieldCount];
+            _typeNames = new string[_inner.FieldCount];
+            for (var i = 0; i < _types.Length; i++)
+            {
+                _typeNames[i] = _inner.GetDataTypeName(i);
+                _types[i] = string.Equals(_typeNames[i], "time", StringComparison.OrdinalIgnoreCase) ? typeof(TimeSpan) : _inner.GetFieldType(i);
+            }
+            while (_inner.Read())
+            {
+                var values = new object[_types.Length];
+                _inner.GetValues(values);
+                _rows.Add(values);
+                for (var i = 0; i < values.Length; i++)
+                {
+                    if (values[i] is double && _types[i] != typeof(TimeSpan))
+                        _types[i] = typeof(double);
+                }
+            }
         }
+
+        public override Type GetFieldType(int ordinal) => _types[ordinal];
 
         public override object GetValue(int ordinal)
         {
-            var value = _inner.GetValue(ordinal);
-            var type = GetFieldType(ordinal);
+            var value = _rows[_row][ordinal];
+            var type = _types[ordinal];
             if (value is string text && type == typeof(TimeSpan))
                 return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
             if ((value is long || value is double) && (type == typeof(long) || type == typeof(double)))
@@ -257,31 +280,38 @@ namespace System.Data.SqlClient
         public override object this[int ordinal] => GetValue(ordinal);
         public override object this[string name] => GetValue(GetOrdinal(name));
         public override int Depth => _inner.Depth;
-        public override int FieldCount => _inner.FieldCount;
-        public override bool HasRows => _inner.HasRows;
+        public override int FieldCount => _types.Length;
+        public override bool HasRows => _rows.Count > 0;
         public override bool IsClosed => _inner.IsClosed;
         public override int RecordsAffected => _inner.RecordsAffected;
-        public override bool GetBoolean(int ordinal) => _inner.GetBoolean(ordinal);
-        public override byte GetByte(int ordinal) => _inner.GetByte(ordinal);
-        public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length) => _inner.GetBytes(ordinal, dataOffset, buffer, bufferOffset, length);
-        public override char GetChar(int ordinal) => _inner.GetChar(ordinal);
-        public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length) => _inner.GetChars(ordinal, dataOffset, buffer, bufferOffset, length);
-        public override string GetDataTypeName(int ordinal) => _inner.GetDataTypeName(ordinal);
-        public override DateTime GetDateTime(int ordinal) => _inner.GetDateTime(ordinal);
-        public override decimal GetDecimal(int ordinal) => _inner.GetDecimal(ordinal);
-        public override double GetDouble(int ordinal) => _inner.GetDouble(ordinal);
+        public override bool GetBoolean(int ordinal) => Convert.ToBoolean(GetValue(ordinal), CultureInfo.InvariantCulture);
+        public override byte GetByte(int ordinal) => Convert.ToByte(GetValue(ordinal), CultureInfo.InvariantCulture);
+        public override long GetBytes(int ordinal, long dataOffset, byte[] buffer, int bufferOffset, int length) => throw new NotSupportedException();
+        public override char GetChar(int ordinal) => Convert.ToChar(GetValue(ordinal), CultureInfo.InvariantCulture);
+        public override long GetChars(int ordinal, long dataOffset, char[] buffer, int bufferOffset, int length) => throw new NotSupportedException();
+        public override string GetDataTypeName(int ordinal) => _typeNames[ordinal];
+        public override DateTime GetDateTime(int ordinal) => Convert.ToDateTime(GetValue(ordinal), CultureInfo.InvariantCulture);
+        public override decimal GetDecimal(int ordinal) => Convert.ToDecimal(GetValue(ordinal), CultureInfo.InvariantCulture);
+        public override double GetDouble(int ordinal) => Convert.ToDouble(GetValue(ordinal), CultureInfo.InvariantCulture);
         public override IEnumerator GetEnumerator() => new DbEnumerator(this);
-        public override float GetFloat(int ordinal) => _inner.GetFloat(ordinal);
-        public override Guid GetGuid(int ordinal) => _inner.GetGuid(ordinal);
-        public override short GetInt16(int ordinal) => _inner.GetInt16(ordinal);
-        public override int GetInt32(int ordinal) => _inner.GetInt32(ordinal);
-        public override long GetInt64(int ordinal) => _inner.GetInt64(ordinal);
+        public override float GetFloat(int ordinal) => Convert.ToSingle(GetValue(ordinal), CultureInfo.InvariantCulture);
+        public override Guid GetGuid(int ordinal) => (Guid)GetValue(ordinal);
+        public override short GetInt16(int ordinal) => Convert.ToInt16(GetValue(ordinal), CultureInfo.InvariantCulture);
+        public override int GetInt32(int ordinal) => Convert.ToInt32(GetValue(ordinal), CultureInfo.InvariantCulture);
+        public override long GetInt64(int ordinal) => Convert.ToInt64(GetValue(ordinal), CultureInfo.InvariantCulture);
         public override string GetName(int ordinal) => _inner.GetName(ordinal);
         public override int GetOrdinal(string name) => _inner.GetOrdinal(name);
-        public override string GetString(int ordinal) => _inner.GetString(ordinal);
-        public override bool IsDBNull(int ordinal) => _inner.IsDBNull(ordinal);
-        public override bool NextResult() => _inner.NextResult();
-        public override bool Read() => _inner.Read();
+        public override string GetString(int ordinal) => Convert.ToString(GetValue(ordinal), CultureInfo.InvariantCulture);
+        public override bool IsDBNull(int ordinal) => GetValue(ordinal) is DBNull;
+        public override bool Read() => ++_row < _rows.Count;
+
+        public override bool NextResult()
+        {
+            if (!_inner.NextResult())
+                return false;
+            Load();
+            return true;
+        }
 
         public override int GetValues(object[] values)
         {
