@@ -272,8 +272,8 @@ namespace System.Data.SqlClient
             var type = _types[ordinal];
             if (value is string text && type == typeof(TimeSpan))
                 return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
-            if ((value is long || value is double) && (type == typeof(long) || type == typeof(double)))
-                return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+            if (value is long number && type == typeof(double))
+                return (double)number;
             return value;
         }
 
