@@ -15,13 +15,13 @@ namespace Workflow.Tests
 
         #region Dispatch and permissions
         [Fact]
-        public void Sync_UnknownTypeOrFailingHandler_DoesNotThrow()
+        public void Sync_UnknownTypeDoesNothing_FailingHandlerThrows()
         {
             // A budget detail without its header makes the handler throw.
             _db.AddBranch("WF_ManpowerBudgetRequestDetails", new { MasterRequestCode = 80, PositionCode = 1, Budget = 1 });
 
             _db.Sync(99);
-            _db.Sync(66, 0, 80);
+            Assert.Throws<NullReferenceException>(() => _db.Sync(66, 0, 80));
 
             Assert.Empty(_db.PayrollRows("select * from BudgetAll"));
         }
@@ -129,16 +129,17 @@ namespace Workflow.Tests
         }
 
         [Fact]
-        public void Sync_VacationFailingInsideTheScope_LeavesNothingBehind()
+        public void Sync_VacationFailingInsideTheScope_LeavesNothingBehindAndGoesOn()
         {
             _db.AddPayroll("Closing", new { PYear = 2026, Period = 2 });
             AddVacation(10, 100, showVacationTime: true);
+            AddVacation(11, 101);
 
-            _db.Sync(11);
+            Assert.Throws<AggregateException>(() => _db.Sync(11));
 
-            Assert.Empty(_db.PayrollRows("select * from VacationRequest"));
-            Assert.Empty(_db.PayrollRows("select * from VacationsRequestsSignatures"));
-            Assert.Equal(0, _db.IsSynced("WF_VacationRequest", "VacationRequestId", 10));
+            Assert.Equal(11L, _db.PayrollRows("select * from VacationRequest").Single().WebLinkSerial);
+            Assert.Equal(2, _db.PayrollRows("select * from VacationsRequestsSignatures").Count);
+            Assert.Equal((0L, 1L), (_db.IsSynced("WF_VacationRequest", "VacationRequestId", 10), _db.IsSynced("WF_VacationRequest", "VacationRequestId", 11)));
         }
         #endregion
 
@@ -231,6 +232,20 @@ namespace Workflow.Tests
             Assert.Equal((600.0, 31L, 21.0, 12L), (row.Amount, row.BandCode, row.WebLinkSerial, row.SpecialCostCenter));
             Assert.Equal(1, _db.IsSynced("WF_OverTimeRequest", "OverTimeRequestId", 21));
             Assert.Equal(0, _db.IsSynced("WF_OverTimeRequest", "OverTimeRequestId", 22));
+        }
+
+        [Fact]
+        public void Sync_OverTimeFinal_FailingRequest_IsReportedAfterTheOthers()
+        {
+            ConfigureFinal();
+            AddFinal(21, 1, 3);
+            AddFinal(22, 1, 3);
+            Databases.Execute(_db.Branch, "update WF_OverTimeRequest set OvertimeTypeCode = null where OverTimeRequestId = 21");
+
+            Assert.Throws<AggregateException>(() => _db.Sync(20));
+
+            Assert.Equal(22.0, _db.PayrollRows("select * from Transactions").Single().WebLinkSerial);
+            Assert.Equal((0L, 1L), (_db.IsSynced("WF_OverTimeRequest", "OverTimeRequestId", 21), _db.IsSynced("WF_OverTimeRequest", "OverTimeRequestId", 22)));
         }
 
         [Fact]

@@ -129,6 +129,7 @@ namespace Workflow.Tests
         public void Sync_Budget_SavesWithHistoryAndCancelRestores()
         {
             _db.AddPayroll("BudgetAll", new { PYear = 2026, Period = 1, SectionCode = 10, PositionCode = 2, Budget = 5 });
+            _db.AddPayroll("BudgetHistory", new { PYear = 2026, Period = 1, SectionCode = 10, PositionCode = 2, Budget = 3, MDT = new DateTime(2025, 12, 1) });
             _db.AddBranch("WF_ManpowerBudgetRequest", new { MasterRequestCode = 70, PYear = 2026, Period = 1, SectionCode = 10 });
             _db.AddBranch("WF_ManpowerBudgetRequestDetails", new { MasterRequestCode = 70, PositionCode = 1, Budget = 4 });
             _db.AddBranch("WF_ManpowerBudgetRequestDetails", new { MasterRequestCode = 70, PositionCode = 2, Budget = 6 });
@@ -138,7 +139,7 @@ namespace Workflow.Tests
             var saved = _db.PayrollRows("select PositionCode, Budget from BudgetAll order by PositionCode").Select(x => ((long)x.PositionCode, (long)x.Budget));
             var history = _db.PayrollRows("select PositionCode, Budget from BudgetHistory").Select(x => ((long)x.PositionCode, (long)x.Budget));
             Assert.Equal(new[] { (1L, 4L), (2L, 6L) }, saved);
-            Assert.Equal(new[] { (2L, 5L) }, history);
+            Assert.Equal(new[] { (2L, 3L), (2L, 5L) }, history);
 
             _db.Sync(66, 1, 71);
             var restored = _db.PayrollRows("select PositionCode, Budget from BudgetAll").Select(x => ((long)x.PositionCode, (long)x.Budget));

@@ -180,8 +180,9 @@ namespace DAL.Workflow.Repositories
                     if (hzn > 0)
                     {
                         // The delete runs only when a matching payroll row exists. It is not
-                        // wrapped in a transaction scope.
+                        // wrapped in a transaction scope. The cancel row is then marked synced.
                         cn.Execute(" Delete  dbo.TimePermissions  where WebLinkSerial=@WebLinkSerial", new { WebLinkSerial = cancelReq.CancelRequestNumber });
+                        DapperDataLayer.Execute(branchConnectionString, "update WF_PermissionRequest set IsSynced =1 where PermissionRequestId=@PermissionRequestId", new { cancelReq.PermissionRequestId });
                     }
 
                 }
@@ -217,109 +218,121 @@ namespace DAL.Workflow.Repositories
                 }
 
 
+                var failures = new List<Exception>();
                 foreach (var vacationRequest in vacationReqs)
                 {
-                    //Check If Unit Number duplicated
-                    var checkDuplicatedUnit = DapperDataLayer.Query<bool>(payrollConnectionString, "SELECT Serial from dbo.VacationRequest where UnitNumber=@UnitNumber", new Dictionary<string, object>() { { "UnitNumber", vacationRequest.UnitNumber } }).Any();
-                    if (!checkDuplicatedUnit)
+                    try
                     {
-                        bool IsCloseMonthInPayRoll = false;
-                        var trans = new TransactionsModel();
-
-                        var stmt1 = new StringBuilder();
-                        stmt1.AppendLine(" SELECT VacationRequestId as LinkSerial,StepNumber as SignerNumber,SecurityUser.UserName as UserName, ");
-                        stmt1.AppendLine(" SecurityUser.Name as UserFullName,SecurityUser.Arabic_Name as UserArabic_Name,Approved,SignatureDate as SignDate, ");
-                        stmt1.AppendLine(" SignatureTime as SignTime,SignatureComment as SignComment,Turn,SignatureDateHijri as SignDatehijri  ");
-                        stmt1.AppendLine(" FROM dbo.WF_VacationRequestSignature ");
-                        stmt1.AppendLine(" left join SecurityUser on SecurityUser.SecurityUserCode=WF_VacationRequestSignature.UserId ");
-                        // The signatures are gathered for every branch request sharing this
-                        // UnitNumber, not only this request's own id.
-                        stmt1.AppendLine($" where  VacationRequestId in (select VacationRequestId from WF_VacationRequest where UnitNumber={vacationRequest.UnitNumber} )");
-
-
-                        var itemSigns = DapperDataLayer.Query<VacationsRequestsSignatureModel>(branchConnectionString, stmt1.ToString()).ToList();
-                        // The signature with the highest SignerNumber is taken as the last
-                        // approver. Its name, comment and date become the Approved1 fields. If no
-                        // signature row exists, this is null and the next lines throw, which the
-                        // outer catch swallows.
-                        var itemLastSign = itemSigns.OrderByDescending(x => x.SignerNumber).FirstOrDefault();
-
-                        // Create new Serial For Vacation Request
-                        var maxSerial = DapperDataLayer.Query<double>(payrollConnectionString, " SELECT  isnull(Max(Serial),0) from dbo.VacationRequest ").FirstOrDefault();
-                        maxSerial++;
-                        vacationRequest.Serial = maxSerial;
-                        vacationRequest.MDT = DateTime.Now;
-                        vacationRequest.Approved1UserFullName = itemLastSign.UserFullName;
-                        vacationRequest.Approved1Comment = itemLastSign.SignComment;
-                        vacationRequest.Approved1Date = itemLastSign.SignDate;
-
-
-                        if (vacationRequest.MainType == 0)
+                        //Check If Unit Number duplicated
+                        var checkDuplicatedUnit = DapperDataLayer.Query<bool>(payrollConnectionString, "SELECT Serial from dbo.VacationRequest where UnitNumber=@UnitNumber", new Dictionary<string, object>() { { "UnitNumber", vacationRequest.UnitNumber } }).Any();
+                        if (!checkDuplicatedUnit)
                         {
-                            //Remove '
-                            vacationRequest.Comment = vacationRequest.Comment.Replace("'", "`");
+                            bool IsCloseMonthInPayRoll = false;
+                            var trans = new TransactionsModel();
 
-                        }
-                        else
-                        {
-                            // For a cancellation request, the comment is replaced by a fixed text,
-                            // and the user's comment is not kept.
-                            vacationRequest.Comment = "Cancel Request";
-                        }
+                            var stmt1 = new StringBuilder();
+                            stmt1.AppendLine(" SELECT VacationRequestId as LinkSerial,StepNumber as SignerNumber,SecurityUser.UserName as UserName, ");
+                            stmt1.AppendLine(" SecurityUser.Name as UserFullName,SecurityUser.Arabic_Name as UserArabic_Name,Approved,SignatureDate as SignDate, ");
+                            stmt1.AppendLine(" SignatureTime as SignTime,SignatureComment as SignComment,Turn,SignatureDateHijri as SignDatehijri  ");
+                            stmt1.AppendLine(" FROM dbo.WF_VacationRequestSignature ");
+                            stmt1.AppendLine(" left join SecurityUser on SecurityUser.SecurityUserCode=WF_VacationRequestSignature.UserId ");
+                            // The signatures are gathered for every branch request sharing this
+                            // UnitNumber, not only this request's own id.
+                            stmt1.AppendLine($" where  VacationRequestId in (select VacationRequestId from WF_VacationRequest where UnitNumber={vacationRequest.UnitNumber} )");
 
-                        // Prepare Special Transaction
-                        if (vacationRequest.ShowVacationTime.Value)
-                        {
+
+                            var itemSigns = DapperDataLayer.Query<VacationsRequestsSignatureModel>(branchConnectionString, stmt1.ToString()).ToList();
+                            // The signature with the highest SignerNumber is taken as the last
+                            // approver. Its name, comment and date become the Approved1 fields. If no
+                            // signature row exists, this is null and the next lines throw, which the
+                            // catch below records for this request.
+                            var itemLastSign = itemSigns.OrderByDescending(x => x.SignerNumber).FirstOrDefault();
+
+                            // Create new Serial For Vacation Request
+                            var maxSerial = DapperDataLayer.Query<double>(payrollConnectionString, " SELECT  isnull(Max(Serial),0) from dbo.VacationRequest ").FirstOrDefault();
+                            maxSerial++;
+                            vacationRequest.Serial = maxSerial;
+                            vacationRequest.MDT = DateTime.Now;
+                            vacationRequest.Approved1UserFullName = itemLastSign.UserFullName;
+                            vacationRequest.Approved1Comment = itemLastSign.SignComment;
+                            vacationRequest.Approved1Date = itemLastSign.SignDate;
+
+
                             if (vacationRequest.MainType == 0)
                             {
-                                // get number of previus year and month
-                                int? PreviusYear = vacationRequest.Period == 1 ? vacationRequest.PYear - 1 : vacationRequest.PYear;
-                                byte? PreviusPeriod = (byte?)(vacationRequest.Period == 1 ? 12 : vacationRequest.Period - 1);
-                                string stmt5 = $"select * from  Closing  where PYear = {PreviusYear} and Period={PreviusPeriod}";
-                                // The mission amount transaction is only prepared when the
-                                // previous period has a row in Closing. That same flag later
-                                // decides whether the transaction is written.
-                                if (DapperDataLayer.Query<bool>(payrollConnectionString, stmt5.ToString()).Any())
-                                {
-                                    IsCloseMonthInPayRoll = true;
-                                    PrepareEmployeeTransaction(branchConnectionString, vacationRequest, trans);
+                                //Remove '
+                                vacationRequest.Comment = vacationRequest.Comment.Replace("'", "`");
 
+                            }
+                            else
+                            {
+                                // For a cancellation request, the comment is replaced by a fixed text,
+                                // and the user's comment is not kept.
+                                vacationRequest.Comment = "Cancel Request";
+                            }
+
+                            // Prepare Special Transaction
+                            if (vacationRequest.ShowVacationTime.Value)
+                            {
+                                if (vacationRequest.MainType == 0)
+                                {
+                                    // get number of previus year and month
+                                    int? PreviusYear = vacationRequest.Period == 1 ? vacationRequest.PYear - 1 : vacationRequest.PYear;
+                                    byte? PreviusPeriod = (byte?)(vacationRequest.Period == 1 ? 12 : vacationRequest.Period - 1);
+                                    string stmt5 = $"select * from  Closing  where PYear = {PreviusYear} and Period={PreviusPeriod}";
+                                    // The mission amount transaction is only prepared when the
+                                    // previous period has a row in Closing. That same flag later
+                                    // decides whether the transaction is written.
+                                    if (DapperDataLayer.Query<bool>(payrollConnectionString, stmt5.ToString()).Any())
+                                    {
+                                        IsCloseMonthInPayRoll = true;
+                                        PrepareEmployeeTransaction(branchConnectionString, vacationRequest, trans);
+
+                                    }
+                                }
+                            }
+
+                            using (var scope = new TransactionScope(TransactionScopeOption.Required))
+                            {
+                                // The request row and all of its signatures are inserted inside one
+                                // scope. Their affected-row counts are summed, so any written row lets
+                                // the scope complete.
+                                int numberOfEffectedRow = InsertVacationRequest(vacationRequest, payrollConnectionString);
+                                foreach (var itemSign in itemSigns)
+                                {
+                                    // Each signature is relinked to the new payroll Serial rather than
+                                    // to the branch request id.
+                                    itemSign.LinkSerial = (int)vacationRequest.Serial;
+                                    itemSign.MDT = DateTime.Now;
+                                    numberOfEffectedRow += InsertVacationsRequestsSignature(itemSign, payrollConnectionString);
+                                }
+                                if (numberOfEffectedRow > 0)
+                                {
+                                    // Cancel links and mission transactions are handled only after the
+                                    // request itself has been written. They run before Complete, so an
+                                    // exception here leaves the scope uncompleted.
+                                    MangeEmployeeTransaction(payrollConnectionString, isWebTransaction, vacationRequest, trans, IsCloseMonthInPayRoll, maxSerial);
+                                    scope.Complete();
                                 }
                             }
                         }
-
-                        using (var scope = new TransactionScope(TransactionScopeOption.Required))
-                        {
-                            // The request row and all of its signatures are inserted inside one
-                            // scope. Their affected-row counts are summed, so any written row lets
-                            // the scope complete.
-                            int numberOfEffectedRow = InsertVacationRequest(vacationRequest, payrollConnectionString);
-                            foreach (var itemSign in itemSigns)
-                            {
-                                // Each signature is relinked to the new payroll Serial rather than
-                                // to the branch request id.
-                                itemSign.LinkSerial = (int)vacationRequest.Serial;
-                                itemSign.MDT = DateTime.Now;
-                                numberOfEffectedRow += InsertVacationsRequestsSignature(itemSign, payrollConnectionString);
-                            }
-                            if (numberOfEffectedRow > 0)
-                            {
-                                // Cancel links and mission transactions are handled only after the
-                                // request itself has been written. They run before Complete, so an
-                                // exception here leaves the scope uncompleted.
-                                MangeEmployeeTransaction(payrollConnectionString, isWebTransaction, vacationRequest, trans, IsCloseMonthInPayRoll, maxSerial);
-                                scope.Complete();
-                            }
-                        }
+                        // This runs whether the request was inserted or skipped as a duplicate
+                        // UnitNumber. It is outside the transaction scope.
+                        DapperDataLayer.Execute(branchConnectionString, $"update  WF_VacationRequest set  IsSynced =1 where VacationRequestId={vacationRequest.WebLinkSerial}");
                     }
-                    // This runs whether the request was inserted or skipped as a duplicate
-                    // UnitNumber. It is outside the transaction scope.
-                    DapperDataLayer.Execute(branchConnectionString, $"update  WF_VacationRequest set  IsSynced =1 where VacationRequestId={vacationRequest.WebLinkSerial}");
+                    catch (Exception ex)
+                    {
+                        failures.Add(ex);
+                    }
+                }
+                if (failures.Count > 0)
+                {
+                    throw new AggregateException(failures);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-
+                throw;
             }
 
 
@@ -526,8 +539,8 @@ VALUES
                 var queryForHaveFinalApproval = " Select ConfigValue from ConfigParameter where configkey='" + Convert.ToString(ConfigParametersKeys.WFOverTimeFinalRequired) + "'";
 
                 // The config value is stored as text. Convert.ToBoolean returns false for a
-                // missing (null) value and throws on text that is not a boolean, which the outer
-                // catch swallows.
+                // missing (null) value and throws on text that is not a boolean, which reaches the
+                // caller.
                 bool OverTimeHaveFinalApproval = Convert.ToBoolean(DapperDataLayer.Query<string>(branchConnectionString, queryForHaveFinalApproval.ToString()).FirstOrDefault());
 
                 if (mainType == 1) //Cancel Request type
@@ -605,9 +618,9 @@ VALUES
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-
+                throw;
             }
 
 
@@ -710,7 +723,7 @@ VALUES
                 );
 
                 // ToDictionary throws if ConfigParameter holds the same key twice. That exception
-                // is swallowed by the outer catch, and nothing is synced.
+                // reaches the caller, and nothing is synced.
                 var configDict = configResults.ToDictionary(x => x.ConfigKey, x => x.ConfigValue);
 
                 var overTimeConfigParameters = new OverTimeConfigParameters
@@ -760,13 +773,14 @@ VALUES
                     return;
                 }
 
+                var failures = new List<Exception>();
                 using (IDbConnection cnPayRoll = new SqlConnection(payrollConnectionString))
                 {
                     foreach (var item in overTimeRequestFinals)
                     {
                         // Each request has its own try block, so one failing request does not stop
-                        // the others. A failed request is not marked synced and is picked up again
-                        // on the next run.
+                        // the others; the errors are passed on once all have run. A failed request
+                        // is not marked synced and is picked up again on the next run.
                         try
                         {
                             var overTimeTransaction = new TransactionsModel();
@@ -889,15 +903,19 @@ VALUES
                         }
                         catch (Exception ex)
                         {
-
+                            failures.Add(ex);
                         }
                     }
                 }
+                if (failures.Count > 0)
+                {
+                    throw new AggregateException(failures);
+                }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-
+                throw;
             }
 
 
@@ -1139,7 +1157,7 @@ VALUES
 
         /// <summary>
         /// Routes a request type code to its sync method. Unknown codes do nothing, and any
-        /// exception from a handler is swallowed here.
+        /// exception from a handler is passed on to the caller.
         /// </summary>
         public void SyncRequestWithPayRoll(int requestType, string connectionString, string payrollConnectionString, byte mainType, long requestId = 0)
         {
@@ -1189,9 +1207,9 @@ VALUES
                 }
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-
+                throw;
             }
         }
 
@@ -1712,7 +1730,8 @@ VALUES
                 else
                 {
                     //3) Update dbo.BudgetAll
-                    var childBudget = DapperDataLayer.Query<int>(payrollConnectionString, "Select Budget from [BudgetHistory]  where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode", budgetKeys).FirstOrDefault();
+                    // The newest history row holds the budget the cancelled request overwrote.
+                    var childBudget = DapperDataLayer.Query<int>(payrollConnectionString, "Select Budget from [BudgetHistory]  where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode order by [MDT] desc", budgetKeys).FirstOrDefault();
                     var upDateBudget = new StringBuilder();
                     upDateBudget = upDateBudget.AppendLine("UPDATE [dbo].[BudgetAll] SET ");
                     upDateBudget = upDateBudget.AppendLine(" [Budget]=@Budget");

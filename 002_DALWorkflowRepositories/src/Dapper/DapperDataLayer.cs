@@ -15,11 +15,11 @@ namespace DALTATO.Dapper
             }
         }
 
-        public static int Execute(string connectionString, string sql)
+        public static int Execute(string connectionString, string sql, object parameters = null)
         {
             using (var connection = new SqlConnection(connectionString))
             {
-                return connection.Execute(sql);
+                return connection.Execute(sql, parameters);
             }
         }
     }
