@@ -19,7 +19,6 @@ namespace BLL.Workflow.AppServices.AdministrativeRequests
         {
             // This call changes the search object, so it must stay before the query that reads it.
             search.FillRequestActionStateIds();
-            var displayUserName = search.creatorData == null || search.creatorData.creatorId != null;
             // Only the rows of the returned page are formatted below, not the full search result.
             var result = await OverTimeRequestLogic.GetOverTimeRequestGrid(search).ToGridResultAsync();
 

@@ -1,10 +1,8 @@
-using Microsoft.EntityFrameworkCore.Infrastructure;
-using DAL.Workflow.ApplicationContext;
 using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Migrations.Workflow.Migrations;
 
-public partial class updateJobOfferRequest : Microsoft.EntityFrameworkCore.Migrations.Migration
+public partial class updateJobOfferRequest : Migration
 {
     protected override void Up(MigrationBuilder migrationBuilder)
     {
