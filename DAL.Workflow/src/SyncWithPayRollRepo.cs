@@ -65,7 +65,7 @@ namespace DAL.Workflow.Repositories
                 TimeTo = s.TimeTo.ToString().Substring(0, 5),
                 TotalMinutes = s.TotalMinutes,
                 MainType = s.MainType,
-                Status = s.Status == null ? null : (int?)s.Status,
+                Status = s.Status,
                 TotalMinutesActual = s.TotalMinutesActual,
                 CurrentBalance = s.CurrentBalance,
                 NewBalance = s.NewBalance,
@@ -83,7 +83,7 @@ namespace DAL.Workflow.Repositories
                 AddDate = s.AddDate,
                 EquivalentDate = s.EquivalentDate,
                 Reason = s.Reason.Replace("'", "`"),
-                InsteadOfTimeSignCode = s.InsteadTimeSignCode == null ? null : (byte?)s.InsteadTimeSignCode,
+                InsteadOfTimeSignCode = (byte?)s.InsteadTimeSignCode,
                 PartCode = s.PartShiftNo
             }).ToList();
 
@@ -283,7 +283,7 @@ namespace DAL.Workflow.Repositories
                                     // The mission amount transaction is only prepared when the
                                     // previous period has a row in Closing. That same flag later
                                     // decides whether the transaction is written.
-                                    if (DapperDataLayer.Query<bool>(payrollConnectionString, stmt5.ToString()).Any())
+                                    if (DapperDataLayer.Query<bool>(payrollConnectionString, stmt5).Any())
                                     {
                                         IsCloseMonthInPayRoll = true;
                                         PrepareEmployeeTransaction(branchConnectionString, vacationRequest, trans);
@@ -536,12 +536,12 @@ VALUES
             {
 
                 //Get OverTimeHaveFinal
-                var queryForHaveFinalApproval = " Select ConfigValue from ConfigParameter where configkey='" + Convert.ToString(ConfigParametersKeys.WFOverTimeFinalRequired) + "'";
+                var queryForHaveFinalApproval = " Select ConfigValue from ConfigParameter where configkey='" + ConfigParametersKeys.WFOverTimeFinalRequired + "'";
 
                 // The config value is stored as text. Convert.ToBoolean returns false for a
                 // missing (null) value and throws on text that is not a boolean, which reaches the
                 // caller.
-                bool OverTimeHaveFinalApproval = Convert.ToBoolean(DapperDataLayer.Query<string>(branchConnectionString, queryForHaveFinalApproval.ToString()).FirstOrDefault());
+                bool OverTimeHaveFinalApproval = Convert.ToBoolean(DapperDataLayer.Query<string>(branchConnectionString, queryForHaveFinalApproval).FirstOrDefault());
 
                 if (mainType == 1) //Cancel Request type
                 {
@@ -1073,7 +1073,7 @@ VALUES
             trans.LinkSerial = 0;
             // WebLinkSerial holds the branch request id. The duplicate checks and the vacation
             // cancel path look rows up by it.
-            trans.WebLinkSerial = (double)item.OverTimeRequestId;
+            trans.WebLinkSerial = item.OverTimeRequestId;
             trans.Comment = "This Amount For :" + item.RequestDate.ToString();
             trans.AddBy = "Web OvertTimeRequest";
             trans.MDT = DateTime.Now;
@@ -1278,7 +1278,7 @@ VALUES
                         contractData.ContractCodeNew = item.ContractCode;
                         contractData.ContractDateNew = item.ContractFromDate;
                         contractData.ContractExpireDateNew = item.ContractToDate;
-                        contractData.DocumentationDone = isDocumentationRequired ? true : false;
+                        contractData.DocumentationDone = isDocumentationRequired;
                         contractData.MDT = item.MDT;
                         var script = new StringBuilder();
                         script.AppendLine("INSERT INTO dbo.ContractsRenewal");
@@ -1664,8 +1664,8 @@ VALUES
                 if (budgetRequestInDB == 0)
                 {
                     var InsertquerryBudget = new StringBuilder();
-                    InsertquerryBudget = InsertquerryBudget.AppendLine("INSERT INTO [dbo].[BudgetAll]  ([PYear] ,[Period] ,[SectionCode],[PositionCode],[Budget],[MDT])");
-                    InsertquerryBudget = InsertquerryBudget.AppendLine(" VALUES (@PYear,@Period,@SectionCode,@PositionCode,@Budget ,GETDATE())");
+                    InsertquerryBudget.AppendLine("INSERT INTO [dbo].[BudgetAll]  ([PYear] ,[Period] ,[SectionCode],[PositionCode],[Budget],[MDT])");
+                    InsertquerryBudget.AppendLine(" VALUES (@PYear,@Period,@SectionCode,@PositionCode,@Budget ,GETDATE())");
                     using (IDbConnection cn = new SqlConnection(payrollConnectionString))
                     {
                         cn.Execute(InsertquerryBudget.ToString(), budgetParams);
@@ -1678,9 +1678,9 @@ VALUES
                     // The current value is copied into history before the update below, so the
                     // previous budget can be restored on cancel. These two statements must stay in
                     // this order.
-                    InUpdatequerryBudget = InUpdatequerryBudget.AppendLine("INSERT INTO [dbo].[BudgetHistory]  ([PYear] ,[Period] ,[SectionCode],[PositionCode],[Budget],[MDT])");
-                    InUpdatequerryBudget = InUpdatequerryBudget.AppendLine(" SELECT [PYear] ,[Period] ,[SectionCode],[PositionCode],[Budget],GETDATE() FROM BudgetAll");
-                    InUpdatequerryBudget = InUpdatequerryBudget.AppendLine(" where BudgetAll.[PYear] =@PYear and BudgetAll.[Period]=@Period and BudgetAll.[SectionCode]=@SectionCode and BudgetAll.[PositionCode]=@PositionCode ");
+                    InUpdatequerryBudget.AppendLine("INSERT INTO [dbo].[BudgetHistory]  ([PYear] ,[Period] ,[SectionCode],[PositionCode],[Budget],[MDT])");
+                    InUpdatequerryBudget.AppendLine(" SELECT [PYear] ,[Period] ,[SectionCode],[PositionCode],[Budget],GETDATE() FROM BudgetAll");
+                    InUpdatequerryBudget.AppendLine(" where BudgetAll.[PYear] =@PYear and BudgetAll.[Period]=@Period and BudgetAll.[SectionCode]=@SectionCode and BudgetAll.[PositionCode]=@PositionCode ");
                     using (IDbConnection cn = new SqlConnection(payrollConnectionString))
                     {
                         cn.Execute(InUpdatequerryBudget.ToString(), budgetParams);
@@ -1688,10 +1688,10 @@ VALUES
 
                     //3) Update dbo.BudgetAll
                     var upDateBudget = new StringBuilder();
-                    upDateBudget = upDateBudget.AppendLine("UPDATE [dbo].[BudgetAll] SET ");
-                    upDateBudget = upDateBudget.AppendLine(" [Budget]=@Budget");
-                    upDateBudget = upDateBudget.AppendLine(" ,[MDT]= GETDATE()");
-                    upDateBudget = upDateBudget.AppendLine(" where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode ");
+                    upDateBudget.AppendLine("UPDATE [dbo].[BudgetAll] SET ");
+                    upDateBudget.AppendLine(" [Budget]=@Budget");
+                    upDateBudget.AppendLine(" ,[MDT]= GETDATE()");
+                    upDateBudget.AppendLine(" where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode ");
                     using (IDbConnection cn = new SqlConnection(payrollConnectionString))
                     {
                         cn.Execute(upDateBudget.ToString(), budgetParams);
@@ -1720,8 +1720,8 @@ VALUES
                 if (budgetRequestInDB == 0)
                 {
                     var DeletequerryBudget = new StringBuilder();
-                    DeletequerryBudget = DeletequerryBudget.AppendLine(" delete [dbo].[BudgetAll]  ");
-                    DeletequerryBudget = DeletequerryBudget.AppendLine(" where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode");
+                    DeletequerryBudget.AppendLine(" delete [dbo].[BudgetAll]  ");
+                    DeletequerryBudget.AppendLine(" where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode");
                     using (IDbConnection cn = new SqlConnection(payrollConnectionString))
                     {
                         cn.Execute(DeletequerryBudget.ToString(), new { BudgetRequestCancel.PYear, BudgetRequestCancel.Period, BudgetRequestCancel.SectionCode, item.PositionCode });
@@ -1733,10 +1733,10 @@ VALUES
                     // The newest history row holds the budget the cancelled request overwrote.
                     var childBudget = DapperDataLayer.Query<int>(payrollConnectionString, "Select Budget from [BudgetHistory]  where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode order by [MDT] desc", budgetKeys).FirstOrDefault();
                     var upDateBudget = new StringBuilder();
-                    upDateBudget = upDateBudget.AppendLine("UPDATE [dbo].[BudgetAll] SET ");
-                    upDateBudget = upDateBudget.AppendLine(" [Budget]=@Budget");
-                    upDateBudget = upDateBudget.AppendLine(" ,[MDT]= GETDATE()");
-                    upDateBudget = upDateBudget.AppendLine(" where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode ");
+                    upDateBudget.AppendLine("UPDATE [dbo].[BudgetAll] SET ");
+                    upDateBudget.AppendLine(" [Budget]=@Budget");
+                    upDateBudget.AppendLine(" ,[MDT]= GETDATE()");
+                    upDateBudget.AppendLine(" where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode ");
 
                     using (IDbConnection cn = new SqlConnection(payrollConnectionString))
                     {
