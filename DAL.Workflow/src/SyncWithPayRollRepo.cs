@@ -176,8 +176,8 @@ namespace DAL.Workflow.Repositories
                     // A cancellation row points at the original request through
                     // CancelRequestNumber. That original id is what was stored as WebLinkSerial in
                     // payroll, so it is used to find the row.
-                    var hzn = cn.Query<int>("SELECT  MySerial from dbo.TimePermissions where WebLinkSerial=@WebLinkSerial ", new { WebLinkSerial = cancelReq.CancelRequestNumber }).Count();
-                    if (hzn > 0)
+                    var payrollRowCount = cn.Query<int>("SELECT  MySerial from dbo.TimePermissions where WebLinkSerial=@WebLinkSerial ", new { WebLinkSerial = cancelReq.CancelRequestNumber }).Count();
+                    if (payrollRowCount > 0)
                     {
                         // The delete runs only when a matching payroll row exists. It is not
                         // wrapped in a transaction scope. The cancel row is then marked synced.
@@ -277,9 +277,9 @@ namespace DAL.Workflow.Repositories
                                 if (vacationRequest.MainType == 0)
                                 {
                                     // get number of previus year and month
-                                    int? PreviusYear = vacationRequest.Period == 1 ? vacationRequest.PYear - 1 : vacationRequest.PYear;
-                                    byte? PreviusPeriod = (byte?)(vacationRequest.Period == 1 ? 12 : vacationRequest.Period - 1);
-                                    string stmt5 = $"select * from  Closing  where PYear = {PreviusYear} and Period={PreviusPeriod}";
+                                    int? previousYear = vacationRequest.Period == 1 ? vacationRequest.PYear - 1 : vacationRequest.PYear;
+                                    byte? previousPeriod = (byte?)(vacationRequest.Period == 1 ? 12 : vacationRequest.Period - 1);
+                                    string stmt5 = $"select * from  Closing  where PYear = {previousYear} and Period={previousPeriod}";
                                     // The mission amount transaction is only prepared when the
                                     // previous period has a row in Closing. That same flag later
                                     // decides whether the transaction is written.
@@ -311,7 +311,7 @@ namespace DAL.Workflow.Repositories
                                     // Cancel links and mission transactions are handled only after the
                                     // request itself has been written. They run before Complete, so an
                                     // exception here leaves the scope uncompleted.
-                                    MangeEmployeeTransaction(payrollConnectionString, isWebTransaction, vacationRequest, trans, IsCloseMonthInPayRoll, maxSerial);
+                                    ManageEmployeeTransaction(payrollConnectionString, isWebTransaction, vacationRequest, trans, IsCloseMonthInPayRoll, maxSerial);
                                     scope.Complete();
                                 }
                             }
@@ -338,7 +338,7 @@ namespace DAL.Workflow.Repositories
 
         }
 
-        private void MangeEmployeeTransaction(string payrollConnectionString, bool isWebTransaction, VacationRequestModel vacationRequest, TransactionsModel trans, bool addMissionTransaction, double maxSerial)
+        private void ManageEmployeeTransaction(string payrollConnectionString, bool isWebTransaction, VacationRequestModel vacationRequest, TransactionsModel trans, bool addMissionTransaction, double maxSerial)
         {
 
             if (vacationRequest.MainType == 1)
@@ -893,7 +893,7 @@ VALUES
                             {
                                 // The freed-day vacation handling runs for every overtime type
                                 // when the config enables it.
-                                HandleVactionFromOverTimerequest(cnPayRoll, item, payrollConnectionString);
+                                HandleVacationFromOverTimeRequest(cnPayRoll, item, payrollConnectionString);
                             }
 
                             // The request is marked synced only after all of its payroll writes
@@ -921,7 +921,7 @@ VALUES
 
         }
 
-        private void HandleVactionFromOverTimerequest(IDbConnection db, OvertimeRequestFinalModel item, string payrollConnectionString)
+        private void HandleVacationFromOverTimeRequest(IDbConnection db, OvertimeRequestFinalModel item, string payrollConnectionString)
         {
 
 
@@ -1118,8 +1118,8 @@ VALUES
         private static void AddVacationSpecialBalance(IDbConnection db, VacationSpecialBalance specialBalanceVac, OvertimeRequestFinalModel item)
         {
             //Check if Special Transaction is Duplicated
-            var datcount = db.Query<int>("SELECT  Serial from dbo.VacationSpecialBalance where WebRequestId=@requestId and VacationCollectCode=@vactionCollectcode and WebRequestType=@WebRequestType ", new { requestId = specialBalanceVac.WebRequestId, vactionCollectcode = specialBalanceVac.VacationCollectCode, WebRequestType = specialBalanceVac.WebRequestType }).Count();
-            if (datcount == 0)
+            var duplicateCount = db.Query<int>("SELECT  Serial from dbo.VacationSpecialBalance where WebRequestId=@requestId and VacationCollectCode=@vactionCollectcode and WebRequestType=@WebRequestType ", new { requestId = specialBalanceVac.WebRequestId, vactionCollectcode = specialBalanceVac.VacationCollectCode, WebRequestType = specialBalanceVac.WebRequestType }).Count();
+            if (duplicateCount == 0)
             {
                 // TType is written as a fixed literal, not from the model.
                 var inssql = "INSERT INTO dbo.VacationSpecialBalance           (Serial,EmployeeCode,PYear,Period,Balance,VacationCollectCode,VacationEffectCode,SpecialDate,TType,Reason,AddBy,MDT,WebRequestType,WebRequestId) VALUES(@Serial,@EmployeeCode,@PYear,@Period,@Balance,@VacationCollectCode,@VacationEffectCode,@SpecialDate,24,@Reason,@AddBy,@MDT,@WebRequestType,@WebRequestId)";
@@ -1344,14 +1344,14 @@ VALUES
 
             }
 
-            var trasferReqs = DapperDataLayer.Query<TransferRequestModel>(connectionString, sqlQuery.ToString()).ToList();
-            if (trasferReqs.Count == 0)
+            var transferReqs = DapperDataLayer.Query<TransferRequestModel>(connectionString, sqlQuery.ToString()).ToList();
+            if (transferReqs.Count == 0)
             {
                 return;
             }
 
 
-            foreach (var item in trasferReqs)
+            foreach (var item in transferReqs)
             {
                 int numberOfEffectedRow = 0;
                 using (var scope = new TransactionScope(TransactionScopeOption.Required))
@@ -1368,14 +1368,14 @@ VALUES
                         {
                             // The next Serial is the maximum plus one, for example 310 becomes
                             // 311. It is placed directly in the SQL text.
-                            var sequncial = cn.Query<int>("SELECT  isnull(max(Serial),0) from dbo.Promotions ").FirstOrDefault() + 1;
+                            var nextSerial = cn.Query<int>("SELECT  isnull(max(Serial),0) from dbo.Promotions ").FirstOrDefault() + 1;
 
 
                             var sqlCreatePromotion = new StringBuilder();
                             sqlCreatePromotion.AppendLine("  INSERT INTO dbo.Promotions  (Serial,EmployeeCode,PromotionDate,OldSection,OldPosition,NewSection,NewPosition,");
                             sqlCreatePromotion.AppendLine("  Closed,PromotionDateHijri,MDT,OldCostCenter,OldGeneralTypeCode,NewCostCenter,NewGeneralTypeCode,");
                             sqlCreatePromotion.AppendLine("  NewLocation,OldLocation,NewLevel,OldLevel,PromotionReasonCode )  ");
-                            sqlCreatePromotion.AppendLine($" VALUES({sequncial},@EmployeeCode,@RequestDate,@OldSectionCode,@OldPositionCode,@NewSectionCode,@NewPositionCode");
+                            sqlCreatePromotion.AppendLine($" VALUES({nextSerial},@EmployeeCode,@RequestDate,@OldSectionCode,@OldPositionCode,@NewSectionCode,@NewPositionCode");
                             // The branch's current CostCenter is written as OldCostCenter, and the
                             // transfer type is written as PromotionReasonCode.
                             sqlCreatePromotion.AppendLine(" , 0,@RequestDateHijri,GETDATE(),@CostCenter,@OldGeneralTypeCode,@NewCostCenter,@NewGeneralTypeCode ,        ");
@@ -1443,20 +1443,20 @@ VALUES
                         var countSubContractItem = cn.Query<int>(" SELECT  Serial from dbo.EmployeesSubContracts where [EmployeeCode]=@EmployeeCode and SubContractDate=@ContractStartDate and SubContractExpireDate =@ContractEndDate ", new { item.EmployeeCode, item.ContractStartDate, item.ContractEndDate }).Count();
                         if (countSubContractItem == 0)
                         {
-                            var sequncial = cn.Query<int>("SELECT  isnull(max(Serial),0) from dbo.EmployeesSubContracts ").FirstOrDefault() + 1;
+                            var nextSerial = cn.Query<int>("SELECT  isnull(max(Serial),0) from dbo.EmployeesSubContracts ").FirstOrDefault() + 1;
                             item.MDT = DateTime.Now;
 
 
-                            var sqlCreatePromotion = new StringBuilder();
-                            sqlCreatePromotion.AppendLine(" INSERT INTO dbo.EmployeesSubContracts  (Serial,EmployeeCode ,SubContractCode,SubContractDate,SubContractExpireDate ");
-                            sqlCreatePromotion.AppendLine("  ,AssignmentTitle,RecordAddBy,RecordAddDate,MDT,BandCode,CurrencyCode,SalaryPayWayCode");
-                            sqlCreatePromotion.AppendLine(" ,Amount,SectionCode,CostCenter,Closed,SubContractPositionCode )  ");
-                            sqlCreatePromotion.AppendLine($" VALUES({sequncial},@EmployeeCode,@SubContractCode,@ContractStartDate,@ContractEndDate");
+                            var sqlCreateSubContract = new StringBuilder();
+                            sqlCreateSubContract.AppendLine(" INSERT INTO dbo.EmployeesSubContracts  (Serial,EmployeeCode ,SubContractCode,SubContractDate,SubContractExpireDate ");
+                            sqlCreateSubContract.AppendLine("  ,AssignmentTitle,RecordAddBy,RecordAddDate,MDT,BandCode,CurrencyCode,SalaryPayWayCode");
+                            sqlCreateSubContract.AppendLine(" ,Amount,SectionCode,CostCenter,Closed,SubContractPositionCode )  ");
+                            sqlCreateSubContract.AppendLine($" VALUES({nextSerial},@EmployeeCode,@SubContractCode,@ContractStartDate,@ContractEndDate");
                             // The branch Notes text becomes AssignmentTitle, and the record is
                             // stamped with a fixed web-request AddBy.
-                            sqlCreatePromotion.AppendLine(" ,@Notes,'WEB Request',@CreationDate,@MDT,@BandCode,@CurrencyCode,@SalaryPayWayCode");
-                            sqlCreatePromotion.AppendLine("  ,@Amount,@SectionCode,@CostCenter,0,@PositionCode) ");
-                            numberOfEffectedRow = cn.Execute(sqlCreatePromotion.ToString(), item);
+                            sqlCreateSubContract.AppendLine(" ,@Notes,'WEB Request',@CreationDate,@MDT,@BandCode,@CurrencyCode,@SalaryPayWayCode");
+                            sqlCreateSubContract.AppendLine("  ,@Amount,@SectionCode,@CostCenter,0,@PositionCode) ");
+                            numberOfEffectedRow = cn.Execute(sqlCreateSubContract.ToString(), item);
 
 
                         }
@@ -1531,14 +1531,14 @@ VALUES
                     {
                         // One type-2 loan request per employee per request date is allowed. A
                         // second one on the same day is skipped and stays unsynced.
-                        var countLoanRequets = cn.Query<int>("SELECT  Serial from dbo.LoansRequests where EmployeeCode=@EmployeeCode and RequestDate=@RequestDate and InstallmentTypeCode=2", new { item.EmployeeCode, item.RequestDate }).Count();
-                        if (countLoanRequets == 0)
+                        var countLoanRequests = cn.Query<int>("SELECT  Serial from dbo.LoansRequests where EmployeeCode=@EmployeeCode and RequestDate=@RequestDate and InstallmentTypeCode=2", new { item.EmployeeCode, item.RequestDate }).Count();
+                        if (countLoanRequests == 0)
                         {
                             // The amount is rounded to 3 decimals before the insert, so 123.45678
                             // is stored as 123.457.
                             item.LoanAmount = Math.Round(Convert.ToDouble(item.LoanAmount), 3);
-                            var sequncial = cn.Query<int>("SELECT  isnull(Max(Serial),0) from dbo.LoansRequests ").FirstOrDefault();
-                            item.Serial = sequncial + 1;
+                            var maxSerial = cn.Query<int>("SELECT  isnull(Max(Serial),0) from dbo.LoansRequests ").FirstOrDefault();
+                            item.Serial = maxSerial + 1;
                             var script = new StringBuilder();
 
                             script.AppendLine(" INSERT INTO dbo.LoansRequests  (Serial,EmployeeCode,RequestDate,RequestDateHijri,RequestReason ");
@@ -1617,16 +1617,16 @@ VALUES
                         updateEmployeeExtend.AppendLine(" where   EmployeeExtendCode=@EmployeeCode");
                         cn.Execute(updateEmployeeExtend.ToString(), new { item.BackToWorkDate, item.EmployeeCode });
                         // Add To ChangeHstatus Table
-                        var InserctChageHStatus = new StringBuilder();
-                        InserctChageHStatus.AppendLine(" insert into   ChangeHRStatus (EmployeeCode ,NewStatus,EffectDate,EffectDateHijri,MyComment");
-                        InserctChageHStatus.AppendLine(" ,RecordAddBy,RecordAddDate,ResignationRequestNumber,MDT,OldStatus ) ");
-                        InserctChageHStatus.AppendLine(" values (@EmployeeCode,1,@BackToWorkDate,@BackToWorkDateHijri,@Notes,'WEB Request',@CreationDate");
+                        var insertChangeHRStatus = new StringBuilder();
+                        insertChangeHRStatus.AppendLine(" insert into   ChangeHRStatus (EmployeeCode ,NewStatus,EffectDate,EffectDateHijri,MyComment");
+                        insertChangeHRStatus.AppendLine(" ,RecordAddBy,RecordAddDate,ResignationRequestNumber,MDT,OldStatus ) ");
+                        insertChangeHRStatus.AppendLine(" values (@EmployeeCode,1,@BackToWorkDate,@BackToWorkDateHijri,@Notes,'WEB Request',@CreationDate");
                         // The status history row records the change from status 2 to status 1 and
                         // links to the master request.
-                        InserctChageHStatus.AppendLine(" ,@MasterRequestCode,GETDATE(),2  )");
+                        insertChangeHRStatus.AppendLine(" ,@MasterRequestCode,GETDATE(),2  )");
                         // Only the history insert's count decides whether the two updates above
                         // commit.
-                        numberOfEffectedRow = cn.Execute(InserctChageHStatus.ToString(), item);
+                        numberOfEffectedRow = cn.Execute(insertChangeHRStatus.ToString(), item);
                     }
 
                     if (numberOfEffectedRow == 0)
@@ -1663,38 +1663,38 @@ VALUES
                 //1)add new row in dbo.BudgetAll
                 if (budgetRequestInDB == 0)
                 {
-                    var InsertquerryBudget = new StringBuilder();
-                    InsertquerryBudget.AppendLine("INSERT INTO [dbo].[BudgetAll]  ([PYear] ,[Period] ,[SectionCode],[PositionCode],[Budget],[MDT])");
-                    InsertquerryBudget.AppendLine(" VALUES (@PYear,@Period,@SectionCode,@PositionCode,@Budget ,GETDATE())");
+                    var insertBudgetQuery = new StringBuilder();
+                    insertBudgetQuery.AppendLine("INSERT INTO [dbo].[BudgetAll]  ([PYear] ,[Period] ,[SectionCode],[PositionCode],[Budget],[MDT])");
+                    insertBudgetQuery.AppendLine(" VALUES (@PYear,@Period,@SectionCode,@PositionCode,@Budget ,GETDATE())");
                     using (IDbConnection cn = new SqlConnection(payrollConnectionString))
                     {
-                        cn.Execute(InsertquerryBudget.ToString(), budgetParams);
+                        cn.Execute(insertBudgetQuery.ToString(), budgetParams);
                     }
                 }
                 else
                 {
                     //2)unsert OldDatain dbo.BudgetHistory
-                    var InUpdatequerryBudget = new StringBuilder();
+                    var archiveBudgetQuery = new StringBuilder();
                     // The current value is copied into history before the update below, so the
                     // previous budget can be restored on cancel. These two statements must stay in
                     // this order.
-                    InUpdatequerryBudget.AppendLine("INSERT INTO [dbo].[BudgetHistory]  ([PYear] ,[Period] ,[SectionCode],[PositionCode],[Budget],[MDT])");
-                    InUpdatequerryBudget.AppendLine(" SELECT [PYear] ,[Period] ,[SectionCode],[PositionCode],[Budget],GETDATE() FROM BudgetAll");
-                    InUpdatequerryBudget.AppendLine(" where BudgetAll.[PYear] =@PYear and BudgetAll.[Period]=@Period and BudgetAll.[SectionCode]=@SectionCode and BudgetAll.[PositionCode]=@PositionCode ");
+                    archiveBudgetQuery.AppendLine("INSERT INTO [dbo].[BudgetHistory]  ([PYear] ,[Period] ,[SectionCode],[PositionCode],[Budget],[MDT])");
+                    archiveBudgetQuery.AppendLine(" SELECT [PYear] ,[Period] ,[SectionCode],[PositionCode],[Budget],GETDATE() FROM BudgetAll");
+                    archiveBudgetQuery.AppendLine(" where BudgetAll.[PYear] =@PYear and BudgetAll.[Period]=@Period and BudgetAll.[SectionCode]=@SectionCode and BudgetAll.[PositionCode]=@PositionCode ");
                     using (IDbConnection cn = new SqlConnection(payrollConnectionString))
                     {
-                        cn.Execute(InUpdatequerryBudget.ToString(), budgetParams);
+                        cn.Execute(archiveBudgetQuery.ToString(), budgetParams);
                     }
 
                     //3) Update dbo.BudgetAll
-                    var upDateBudget = new StringBuilder();
-                    upDateBudget.AppendLine("UPDATE [dbo].[BudgetAll] SET ");
-                    upDateBudget.AppendLine(" [Budget]=@Budget");
-                    upDateBudget.AppendLine(" ,[MDT]= GETDATE()");
-                    upDateBudget.AppendLine(" where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode ");
+                    var updateBudgetQuery = new StringBuilder();
+                    updateBudgetQuery.AppendLine("UPDATE [dbo].[BudgetAll] SET ");
+                    updateBudgetQuery.AppendLine(" [Budget]=@Budget");
+                    updateBudgetQuery.AppendLine(" ,[MDT]= GETDATE()");
+                    updateBudgetQuery.AppendLine(" where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode ");
                     using (IDbConnection cn = new SqlConnection(payrollConnectionString))
                     {
-                        cn.Execute(upDateBudget.ToString(), budgetParams);
+                        cn.Execute(updateBudgetQuery.ToString(), budgetParams);
                     }
                 }
             }
@@ -1719,28 +1719,28 @@ VALUES
                 //1) delete row from dbo.BudgetAll
                 if (budgetRequestInDB == 0)
                 {
-                    var DeletequerryBudget = new StringBuilder();
-                    DeletequerryBudget.AppendLine(" delete [dbo].[BudgetAll]  ");
-                    DeletequerryBudget.AppendLine(" where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode");
+                    var deleteBudgetQuery = new StringBuilder();
+                    deleteBudgetQuery.AppendLine(" delete [dbo].[BudgetAll]  ");
+                    deleteBudgetQuery.AppendLine(" where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode");
                     using (IDbConnection cn = new SqlConnection(payrollConnectionString))
                     {
-                        cn.Execute(DeletequerryBudget.ToString(), new { BudgetRequestCancel.PYear, BudgetRequestCancel.Period, BudgetRequestCancel.SectionCode, item.PositionCode });
+                        cn.Execute(deleteBudgetQuery.ToString(), new { BudgetRequestCancel.PYear, BudgetRequestCancel.Period, BudgetRequestCancel.SectionCode, item.PositionCode });
                     }
                 }
                 else
                 {
                     //3) Update dbo.BudgetAll
                     // The newest history row holds the budget the cancelled request overwrote.
-                    var childBudget = DapperDataLayer.Query<int>(payrollConnectionString, "Select Budget from [BudgetHistory]  where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode order by [MDT] desc", budgetKeys).FirstOrDefault();
-                    var upDateBudget = new StringBuilder();
-                    upDateBudget.AppendLine("UPDATE [dbo].[BudgetAll] SET ");
-                    upDateBudget.AppendLine(" [Budget]=@Budget");
-                    upDateBudget.AppendLine(" ,[MDT]= GETDATE()");
-                    upDateBudget.AppendLine(" where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode ");
+                    var previousBudget = DapperDataLayer.Query<int>(payrollConnectionString, "Select Budget from [BudgetHistory]  where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode order by [MDT] desc", budgetKeys).FirstOrDefault();
+                    var updateBudgetQuery = new StringBuilder();
+                    updateBudgetQuery.AppendLine("UPDATE [dbo].[BudgetAll] SET ");
+                    updateBudgetQuery.AppendLine(" [Budget]=@Budget");
+                    updateBudgetQuery.AppendLine(" ,[MDT]= GETDATE()");
+                    updateBudgetQuery.AppendLine(" where [PYear] =@PYear and [Period]=@Period and [SectionCode]=@SectionCode and [PositionCode]=@PositionCode ");
 
                     using (IDbConnection cn = new SqlConnection(payrollConnectionString))
                     {
-                        cn.Execute(upDateBudget.ToString(), new { BudgetRequestCancel.PYear, BudgetRequestCancel.Period, BudgetRequestCancel.SectionCode, item.PositionCode, Budget = childBudget });
+                        cn.Execute(updateBudgetQuery.ToString(), new { BudgetRequestCancel.PYear, BudgetRequestCancel.Period, BudgetRequestCancel.SectionCode, item.PositionCode, Budget = previousBudget });
                     }
                 }
             }
