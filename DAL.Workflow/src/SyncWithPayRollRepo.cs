@@ -14,6 +14,7 @@ using Dapper;
 
 using DALTATO.Dapper;
 using DAL.Workflow.Entities.RecruitRequests;
+using Models.Workflow.Enums;
 
 namespace DAL.Workflow.Repositories
 {
@@ -1196,7 +1197,7 @@ VALUES
                     case 11:
                         SyncVacationRequestWithPayRoll(connectionString, payrollConnectionString, mainType, requestId, AppConfiguration.IsWebTransaction);
                         break;
-                    case 3:
+                    case (int)RequestTypes.OverTimeRequest:
                         SyncOverTimeRequestWithPayRoll(connectionString, payrollConnectionString, mainType, requestId);
                         break;
                     case 20:
